@@ -61,7 +61,7 @@ namespace GameClock
 
         public static float LabelTop(float mapBottom, float offsetY)
         {
-            // The label top sits 2 units above the map bottom, shifted by the user's Y offset.
+            // The label top sits 2 units below the map bottom, shifted by the user's Y offset.
             return mapBottom - 2f + offsetY;
         }
 
