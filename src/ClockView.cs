@@ -175,11 +175,11 @@ namespace GameClock
             RectTransform rt = _text.rectTransform;
 
             // Hidden maps keep the last bottom right point.
-            Vector2 bound;
+            Vector2 bottomRight;
             float mapWidth;
-            if (TryGetMap(out bound, out mapWidth))
+            if (TryGetMap(out bottomRight, out mapWidth))
             {
-                _mapPoint = bound;
+                _mapPoint = bottomRight;
                 _hasMapPoint = true;
                 _mapWidth = mapWidth;
             }
