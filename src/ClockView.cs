@@ -60,9 +60,9 @@ namespace GameClock
             // Start inactive so the label is fully set up before it is turned on.
             var go = new GameObject("GameClock");
             go.SetActive(false);
-            // Reuse health text's font and color.
             go.transform.SetParent(hud.m_rootObject.transform, false);
             var label = go.AddComponent<TextMeshProUGUI>();
+            // Reuse health text's font and color.
             label.font = source.font;
             label.fontSharedMaterial = source.fontSharedMaterial;
             label.fontSize = source.fontSize;
